@@ -1,0 +1,11 @@
+using MachineManager.Models.Base;
+
+namespace MachineManager.Models
+{
+    /// <summary>
+    /// Collection of wallpaperpacks
+    /// </summary>
+    public class WallpaperPacks : MachineManager.Models.Base.WallpaperPacks
+    { // class start
+    } // class end
+}
