@@ -22,7 +22,7 @@ namespace MachineManager.Manager
     {
       Log.WriteLine("Starting...");
 
-      Config = Config.Load("config.xml");
+      Config = Manager.Config.Config.Load("config.xml");
 
       int secondsOfWaiting = 1000;
       try

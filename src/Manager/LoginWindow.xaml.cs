@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using MachineManager;
 using MachineManager.DialogLib;
 using MachineManager.Helpers;

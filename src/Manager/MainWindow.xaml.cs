@@ -1315,9 +1315,9 @@ namespace MachineManager.Manager
 
                 if (from.ScaleFactor != null)
                 {
-                    // Server percent to VirtualBox factor, for example 125 gives "1.25". The
-                    // string uses the current culture, so some locales produce "1,25".
-                    string factor = (from.ScaleFactor.percentage / 100.0f).ToString();
+                    // Server percent to VirtualBox factor, for example 125 gives "1.25", in the
+                    // invariant culture whatever the locale.
+                    string factor = (from.ScaleFactor.percentage / 100.0f).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     this.SetExtraData(machine, "GUI/ScaleFactor", factor);
                 }
 
@@ -1501,9 +1501,9 @@ namespace MachineManager.Manager
             {
                 VirtualBox.DirectoryCreateFlag[] flags = new VirtualBox.DirectoryCreateFlag[1];
                 flags[0] = VirtualBox.DirectoryCreateFlag.DirectoryCreateFlag_Parents;
-                // Parents flag creates missing parent folders; 0777 is an octal-looking literal
-                // but C# reads it as decimal 777.
-                machine.VBoxGuestSession.DirectoryCreate(path, 0777, flags);
+                // Parents flag creates missing parent folders; 0x1FF is the octal mode 0777
+                // (rwxrwxrwx), since C# has no octal literals.
+                machine.VBoxGuestSession.DirectoryCreate(path, 0x1FF, flags);
             }
             catch (Exception e)
             {
@@ -1635,11 +1635,17 @@ namespace MachineManager.Manager
                 Dialog.Message("Could not mount shared drive!", e.Message);
             }
 
+            // Match machines as VirtualBox registers them
+            this.virtualBox.EventSource.RegisterListener(this, new VBoxEventType[] { VBoxEventType.VBoxEventType_OnExtraDataChanged, VBoxEventType.VBoxEventType_OnMachineRegistered }, 1);
+
             // Load machines
             this.LoadMachines(true);
 
             // Load machine images (operating systems)
             this.LoadMachineImages();
+
+            // Check available servers every 5 seconds
+            this.LoadServersPerpetually();
         }
 
         private static string QuoteArgument(string value)

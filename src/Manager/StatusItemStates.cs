@@ -3,5 +3,5 @@ namespace MachineManager.Manager
     /// <summary>
     /// Implicit values run 0 to 3, so inserting or reordering members renumbers them.
     /// </summary>
-    public enum StatusItemStates { Checking, Insufficient, BareMinimum, Passed }
+    public enum StatusItemStates { Pending, Insufficient, BareMinimum, Passed }
 }
