@@ -31,6 +31,11 @@ namespace MachineManager.RestWrapper
         /// </summary>
         private static readonly JsonSerializerSettings dataOnly = new JsonSerializerSettings { ContractResolver = new DataOnlyResolver() };
 
+        /// <summary>
+        /// The saved row's related models replace the model's own instead of being copied into them.
+        /// </summary>
+        private static readonly JsonSerializerSettings replaceRelated = new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace };
+
         private readonly string baseUrl;
         private readonly HttpClient httpClient = new HttpClient();
 
@@ -91,7 +96,7 @@ namespace MachineManager.RestWrapper
                 : await Send<JObject>(HttpMethod.Put, Resource<T>() + "/" + id, model);
             if (saved != null)
             {
-                JsonConvert.PopulateObject(saved.ToString(), model);
+                JsonConvert.PopulateObject(saved.ToString(), model, replaceRelated);
             }
         }
 
