@@ -171,7 +171,7 @@ namespace StubServer
 
         public IResult Change(JsonObject user, string table, int id, JsonObject body)
         {
-            var row = tables.ContainsKey(table) ? Rows(user, table).FirstOrDefault(r => (int)r["id"] == id) : null;
+            var row = Row(user, table, id);
             if (row == null) return Error(StatusCodes.Status404NotFound, "No row " + id + " in " + table);
             Assign(table, row, body);
             return Results.Json(Expand(table, row));
@@ -179,7 +179,7 @@ namespace StubServer
 
         public IResult Remove(JsonObject user, string table, int id)
         {
-            var row = tables.ContainsKey(table) ? Rows(user, table).FirstOrDefault(r => (int)r["id"] == id) : null;
+            var row = Row(user, table, id);
             if (row == null) return Error(StatusCodes.Status404NotFound, "No row " + id + " in " + table);
             tables[table].Remove(row);
             return Results.NoContent();
@@ -188,6 +188,14 @@ namespace StubServer
         private IEnumerable<JsonObject> Rows(JsonObject user, string table)
         {
             return table == "machines" ? tables[table].Where(row => (int)row["user_id"] == (int)user["id"]) : tables[table];
+        }
+
+        /// <summary>
+        /// The row the user may change, or null.
+        /// </summary>
+        private JsonObject Row(JsonObject user, string table, int id)
+        {
+            return tables.ContainsKey(table) ? Rows(user, table).FirstOrDefault(r => (int)r["id"] == id) : null;
         }
 
         private JsonObject Find(string table, int id) => tables[table].FirstOrDefault(row => (int)row["id"] == id);
