@@ -34,7 +34,7 @@ namespace MachineManager.Manager
 
     public async Task Setup()
     {
-      string url = "https://downloads.example/downloads/VirtualBox/VirtualBox-5.2.2-119230-Win.exe";
+      string url = ((App)Application.Current).Config.downloadsUrl + "/downloads/VirtualBox/VirtualBox-5.2.2-119230-Win.exe";
       
       WebDownloader downloader;
 

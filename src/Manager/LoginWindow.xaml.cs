@@ -164,7 +164,7 @@ namespace MachineManager.Manager {
 		RestWrapper.Client Api {
 			get {
 				if(_api == null) {
-					_api = new RestWrapper.Client("https://manager.example/api");
+					_api = new RestWrapper.Client(Config.apiUrl);
 				}
 				return _api;
 			}

@@ -801,7 +801,7 @@ namespace MachineManager.Manager
                         
                         // Not awaited, so the loop goes on while downloads run; the machine image
                         // is set later by DownloadWallpaper.
-                        this.DownloadWallpaper("http://downloads.example" + m.Wallpaper.web_path, wallpaperPath, m);
+                        this.DownloadWallpaper(this.Config.downloadsUrl + m.Wallpaper.web_path, wallpaperPath, m);
                     }
                 }
             }
@@ -851,7 +851,7 @@ namespace MachineManager.Manager
         public async Task<string> CreateSnapshot(VirtualBox.IMachine im, string name = "MM Clone Snapshot")
         {
             Log.WL("Creating snapshot '{0}' on '{1}' [{2}]", name, im.Name, im.Id);
-            VirtualBox.Session session = (VirtualBox.Session)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("3C02F46D-C9D2-4F11-A384-53F0CF917214")));
+            VirtualBox.Session session = new VirtualBox.Session();
             // LockMachine throws when it fails, so the null check below never sees a lock failure;
             // a write lock is needed for TakeSnapshot.
             im.LockMachine(session, VirtualBox.LockType.LockType_Write);
@@ -1125,9 +1125,9 @@ namespace MachineManager.Manager
         {
             using (ActivityIndicator.GetDisposable("Launching Machine"))
             {
-                // The same CLSID is used in every method here to create a VirtualBox Session COM
-                // object. Each one holds its own lock or launch.
-                VirtualBox.Session session = (VirtualBox.Session)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("3C02F46D-C9D2-4F11-A384-53F0CF917214")));
+                // Every method here makes a Session of its own, and each one holds its own lock
+                // or launch.
+                VirtualBox.Session session = new VirtualBox.Session();
                 // "gui" opens the normal VirtualBox window. A failed launch is only logged and the
                 // session is still returned, so the caller goes on with it.
                 VirtualBox.IProgress progress = im.LaunchVMProcess(session, "gui", "");
@@ -1285,7 +1285,7 @@ namespace MachineManager.Manager
         {
             using (ActivityIndicator.GetDisposable("Applying Machine Attributes"))
             {
-                VirtualBox.Session session = (Session)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("3C02F46D-C9D2-4F11-A384-53F0CF917214")));
+                VirtualBox.Session session = new VirtualBox.Session();
                 try
                 {
                     // A failed lock is only logged. session.Machine is then unusable, and the
@@ -1373,7 +1373,7 @@ namespace MachineManager.Manager
             Log.WL("Mounting shared drives");
 
             // Lock the machine
-            VirtualBox.Session session = (Session)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("3C02F46D-C9D2-4F11-A384-53F0CF917214")));
+            VirtualBox.Session session = new VirtualBox.Session();
             IMachine machine = null;
 
             try
@@ -1627,7 +1627,7 @@ namespace MachineManager.Manager
                     await MachineManager.Helpers.Execute.RunAsync("net", "* /d", false, true);
 
                     // Add new mount
-                    await MachineManager.Helpers.Execute.RunAsync("net", "use K: " + QuoteArgument(@"\\203.0.113.10\" + User.samba_share_name) + " " + QuoteArgument(User.samba_password) + " /USER:" + QuoteArgument(User.samba_username) + " /p:no", false, true);
+                    await MachineManager.Helpers.Execute.RunAsync("net", "use K: " + QuoteArgument(@"\\" + this.Config.shareHost + @"\" + User.samba_share_name) + " " + QuoteArgument(User.samba_password) + " /USER:" + QuoteArgument(User.samba_username) + " /p:no", false, true);
                 }
             } catch (Exception e)
             {

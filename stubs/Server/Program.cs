@@ -2,7 +2,7 @@
 // (https://downloads.example), which can't be had here. It is not that server: it loads its tables
 // from data.json beside it (or --data FILE), keeps them in memory, answers the API under /api, and
 // serves the files of the folder given with --files at their paths.
-//   dotnet run --project stubs/Server -- --urls http://127.0.0.1:5000 --files ./downloads
+//   dotnet run --project stubs/Server -- --urls http://127.0.0.1:5000 --files stubs/Server/downloads
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -423,9 +423,11 @@ namespace VirtualBox
 
         public void WaitFor(uint waitFor, uint timeoutMS) { }
 
+        /// <summary>
+        /// The stand-in is not a Windows guest: whatever it is given starts, as a started process.
+        /// </summary>
         public IGuestProcess ProcessCreate(string executable, string[] arguments, string[] environmentChanges, ProcessCreateFlag[] flags, uint timeoutMS)
         {
-            if (FileExists(executable, 0) != 1) throw new FileNotFoundException("No such file on the guest", executable);
             return new GuestProcess();
         }
 

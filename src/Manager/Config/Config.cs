@@ -23,6 +23,14 @@ namespace MachineManager.Manager.Config
         public WindowConfig loginWindow = new WindowConfig();
         public WindowConfig mainWindow = new WindowConfig();
 
+        /// <summary>
+        /// Where the program reaches the web API, the downloads host (the VirtualBox installer and
+        /// the wallpapers) and the host of the user's share.
+        /// </summary>
+        public string apiUrl = "https://manager.example/api";
+        public string downloadsUrl = "https://downloads.example";
+        public string shareHost = "203.0.113.10";
+
         private string _username = string.Empty;
         public string Username
         {
