@@ -55,7 +55,9 @@ namespace MachineManager.Manager
         catch (Exception ex)
         {
           Log.WL("Error while downloading VirtualBox from '{0}' to '{1}': {2}", url, Paths.TmpDirectory, ex.Message);
-          throw ex;
+          DialogResult = false;
+          Close();
+          return;
         }
         Log.WL("Download completed to '{0}' '{1}'", downloader.Path, downloader.Name);
       }
@@ -69,6 +71,9 @@ namespace MachineManager.Manager
         catch (Exception ex)
         {
           Log.WL("Error while installing VirtualBox from '{0}': {1}", downloader.Path, ex.Message);
+          DialogResult = false;
+          Close();
+          return;
         }
 
         Log.WL("Setup complete!");

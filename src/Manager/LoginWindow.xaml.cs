@@ -37,7 +37,11 @@ namespace MachineManager.Manager {
 			// We want both to be locking (so first we verify VirtualBox, and then we execute the rest)
 			SetupInterface();
 			SetupWindowConfig();
-			await CheckVirtualBox();
+			// Without VirtualBox neither the status checks nor MainWindow can run, so the program ends.
+			if(!await CheckVirtualBox()) {
+				Application.Current.Shutdown();
+				return;
+			}
 			// The status panel opens by itself only when every check returns Passed.
 			ToggleSystemStatus(CheckStatus());
 			

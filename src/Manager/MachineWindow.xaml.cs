@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 using MachineManager.Downloader;
 using MachineManager.Helpers;
@@ -183,7 +184,13 @@ namespace MachineManager.Manager
             this.ownerWindow = ownerWindow;
             Machine = machine;
             User = user;
-            Setup();
+            // Setup goes on after the constructor returns, so a failure is observed here: it is
+            // logged and closes the window instead of leaving it half set up.
+            Setup().ContinueWith(task =>
+            {
+                Log.WriteLine("Could not set up the machine window: '{0}'", task.Exception.GetBaseException().Message);
+                Close();
+            }, CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.FromCurrentSynchronizationContext());
         }
         
         
@@ -296,6 +303,8 @@ namespace MachineManager.Manager
                     Log.WriteLine("Could not load data: '{0}'", exception.Message);
                     DialogLib.Dialog.Message("Error", "Could not load base data!", exception.Message, this);
                     Close();
+                    // Ends Setup too, which must not go on with a closed window.
+                    throw;
                 }
             }
 
@@ -642,9 +651,10 @@ namespace MachineManager.Manager
                 if (SetupComplete)
                 {
                     _vpnComplete = value;
-                    // Unlike the other selections, a null Vpn is stored without touching
-                    // Machine.vpn_id, so clearing the VPN keeps the previous id.
+                    // A null Vpn, as when the filtered list is refilled, keeps Machine.vpn_id while
+                    // that VPN is of the machine's category; after a category change it clears it.
                     if(Machine != null && value != null) Machine.vpn_id = value.id;
+                    else if(Machine != null && Vpns.Any(x => x.id == Machine.vpn_id && x.vpn_category_id != Machine.vpn_category_id)) Machine.vpn_id = 0;
                 }
                 OnPropertyChanged();
             }

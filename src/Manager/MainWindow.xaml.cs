@@ -187,10 +187,18 @@ namespace MachineManager.Manager
             }
         }
 
-        private void Launch_Machine_Button_Click(object sender, RoutedEventArgs e)
+        private async void Launch_Machine_Button_Click(object sender, RoutedEventArgs e)
         {
             Models.Machines machine = (Machines)this.lvMachines.SelectedItem;
-            LaunchMachine(machine);
+            try
+            {
+                await LaunchMachine(machine);
+            }
+            catch (Exception ex)
+            {
+                Log.WL("Could not launch machine: '{0}'", ex.Message);
+                Dialog.Message("Cannot Launch Machine", ex.Message, null, this);
+            }
         }
 
         private void ListViewItem_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -208,7 +216,15 @@ namespace MachineManager.Manager
             
             using (ActivityIndicator.GetDisposable("Launching machine"))
             {
-                LaunchMachine(machine);
+                try
+                {
+                    await LaunchMachine(machine);
+                }
+                catch (Exception ex)
+                {
+                    Log.WL("Could not launch machine: '{0}'", ex.Message);
+                    Dialog.Message("Cannot Launch Machine", ex.Message, null, this);
+                }
             }
         }
 
@@ -514,8 +530,8 @@ namespace MachineManager.Manager
             var mi = this.MachineImages.First(x => x.id == id);
 
             Log.WL("Setting up Machine Image '{0}'", mi.name);
-            // Busy stops two setups of the same image from running at once. It is not cleared if a
-            // later step throws.
+            // Busy stops two setups of the same image from running at once, and is cleared however
+            // the setup ends.
             if (mi.Busy)
             {
                 Log.WL("Cannot setup machine '{0}', because it is busy", mi.name);
@@ -523,31 +539,36 @@ namespace MachineManager.Manager
             }
             mi.Busy = true;
 
-            Log.WL("Starting Machine Image download from '{0}'", mi.file_name);
-            // Begin downloading the ZIP containing the base machine
-            mi.Downloader = this.DownloadHTTP(mi.file_name);
-            // Waits on Complete, not State, so a cancelled download may never end this loop.
-            while (!mi.Downloader.Complete)
-                await Task.Delay(50);
-
-
-            string targetPath = Path.Combine(this.virtualBox.SystemProperties.DefaultMachineFolder, "base-" + mi.id);
-            Log.WL("Extracting Machine Image from '{0}' to '{1}'", mi.Downloader.Path, targetPath);
-            await Task.Run(() =>
+            try
             {
-                // The folder is named from the image id, e.g. "base-7". ExtractToDirectory throws
-                // if files already exist there.
-                ZipFile.ExtractToDirectory(mi.Downloader.Path, targetPath);
-            });
+                Log.WL("Starting Machine Image download from '{0}'", mi.file_name);
+                // Begin downloading the ZIP containing the base machine
+                mi.Downloader = this.DownloadHTTP(mi.file_name);
+                // Waits on Complete, not State, so a cancelled download may never end this loop.
+                while (!mi.Downloader.Complete)
+                    await Task.Delay(50);
 
-            Log.WL("Attaching machine");
-            await this.AttachMachine(targetPath, mi.id);
 
-            Log.WL("Refreshing Machines");
+                string targetPath = Path.Combine(this.virtualBox.SystemProperties.DefaultMachineFolder, "base-" + mi.id);
+                Log.WL("Extracting Machine Image from '{0}' to '{1}'", mi.Downloader.Path, targetPath);
+                await Task.Run(() =>
+                {
+                    // The folder is named from the image id, e.g. "base-7". ExtractToDirectory
+                    // throws if files already exist there.
+                    ZipFile.ExtractToDirectory(mi.Downloader.Path, targetPath);
+                });
 
-            this.RefreshIMachines();
+                Log.WL("Attaching machine");
+                await this.AttachMachine(targetPath, mi.id);
 
-            mi.Busy = false;
+                Log.WL("Refreshing Machines");
+
+                this.RefreshIMachines();
+            }
+            finally
+            {
+                mi.Busy = false;
+            }
         }
 
         private async Task AttachMachine(string folder, int id)
@@ -873,11 +894,12 @@ namespace MachineManager.Manager
                 while (progress.Completed != 1)
                     await Task.Delay(50);
 
-                // A ResultCode other than 0 is a failure HRESULT. The exception is raised before
-                // the unlock below, so the machine stays locked.
+                // A ResultCode other than 0 is a failure HRESULT. The machine is unlocked before
+                // the exception is raised.
                 if (progress.ResultCode != 0) {
                     string err = string.Format("Could not create snapshot: {0}", progress.Description);
                     Log.WL(err);
+                    session.UnlockMachine();
                     throw new Exception(err);
                 }
 
@@ -1060,7 +1082,7 @@ namespace MachineManager.Manager
             Log.WL("Launching package '{0}' on '{1}'", packageName, machine.name);
 
             // Launch package installer
-            string chromeLastVersionPath = Path.GetFileName(Directory.GetDirectories(Path.Combine(Paths.BaseDirectory, packageName)).Last());
+            string chromeLastVersionPath = Path.GetFileName(Directories.ByVersion(Directory.GetDirectories(Path.Combine(Paths.BaseDirectory, packageName))).Last());
             string packagePath = Path.Combine(machine.ManagerDriveLetter, packageName, chromeLastVersionPath, packageName + ".exe");
             Log.WL("'{0}' PackagePath: '{1}'", packageName, packagePath);
             // Opens the installer through explorer.exe in the guest rather than running it
@@ -1071,7 +1093,7 @@ namespace MachineManager.Manager
         public string GetPackagePathOnGuest(Machines machine, string packageName)
         {
             // Determine the latest package version
-            string packageLastVersionPath = Path.GetFileName(Directory.GetDirectories(Path.Combine(Paths.BaseDirectory, packageName)).Last());
+            string packageLastVersionPath = Path.GetFileName(Directories.ByVersion(Directory.GetDirectories(Path.Combine(Paths.BaseDirectory, packageName))).Last());
             string packagePath = Path.Combine(machine.ManagerDriveLetter, packageName, packageLastVersionPath);
             Log.WL("Package's '{0}' path on guest: '{1}'", packageName, packagePath);
 
@@ -1128,8 +1150,8 @@ namespace MachineManager.Manager
                 // Every method here makes a Session of its own, and each one holds its own lock
                 // or launch.
                 VirtualBox.Session session = new VirtualBox.Session();
-                // "gui" opens the normal VirtualBox window. A failed launch is only logged and the
-                // session is still returned, so the caller goes on with it.
+                // "gui" opens the normal VirtualBox window. A failed launch throws, so the caller
+                // does not wait on a guest that never runs.
                 VirtualBox.IProgress progress = im.LaunchVMProcess(session, "gui", "");
 
                 while (progress.Completed != 1)
@@ -1141,7 +1163,9 @@ namespace MachineManager.Manager
                 }
                 else
                 {
-                    Log.WL("Could not launch machine: '{0}'", progress.Description);
+                    string err = string.Format("Could not launch machine: '{0}'", progress.Description);
+                    Log.WL(err);
+                    throw new Exception(err);
                 }
 
                 return session;
@@ -1201,6 +1225,7 @@ namespace MachineManager.Manager
             catch (Exception e)
             {
                 System.Console.WriteLine("Could not launch process: '{0}'", e.Message);
+                throw;
             }
         }
 
@@ -1288,69 +1313,73 @@ namespace MachineManager.Manager
                 VirtualBox.Session session = new VirtualBox.Session();
                 try
                 {
-                    // A failed lock is only logged. session.Machine is then unusable, and the
-                    // setters below throw out of this method.
+                    // A failed lock is logged and rethrown, since session.Machine is then unusable.
                     to.LockMachine(session, VirtualBox.LockType.LockType_Write);
                 } catch (Exception e)
                 {
                     Log.Error("Could not lock machine to apply attributes: '{0}'", e.Message);
+                    throw;
                 }
 
                 IMachine machine = session.Machine;
                 
-                machine.ClipboardMode = this.Config.MachineEnableCopyPaste ? ClipboardMode.ClipboardMode_Bidirectional : ClipboardMode.ClipboardMode_Disabled;
-                machine.DnDMode = this.Config.MachineEnableDragDrop ? DnDMode.DnDMode_Bidirectional : DnDMode.DnDMode_Disabled;
-                machine.MemorySize = this.Config.MachineRAMSize;
-                machine.VRAMSize = this.Config.MachineVRAMSize;
-                machine.CPUCount = this.Config.MachineCoreCount;
-
-                if(from.Country != null && from.Country.Timezone != null)
-                    this.SetExtraData(machine, "MM/v3/Timezone", from.Country.Timezone.code);
-
-                if(from.Resolution != null) {
-                    // For example 1920 by 1080 is stored as "1920,1080".
-                    string resolution = from.Resolution.width.ToString() + "," + from.Resolution.height.ToString();
-                    this.SetExtraData(machine, "GUI/LastGuestSizeHint", resolution);
-                }
-
-                if (from.ScaleFactor != null)
+                try
                 {
-                    // Server percent to VirtualBox factor, for example 125 gives "1.25", in the
-                    // invariant culture whatever the locale.
-                    string factor = (from.ScaleFactor.percentage / 100.0f).ToString(System.Globalization.CultureInfo.InvariantCulture);
-                    this.SetExtraData(machine, "GUI/ScaleFactor", factor);
+                    machine.ClipboardMode = this.Config.MachineEnableCopyPaste ? ClipboardMode.ClipboardMode_Bidirectional : ClipboardMode.ClipboardMode_Disabled;
+                    machine.DnDMode = this.Config.MachineEnableDragDrop ? DnDMode.DnDMode_Bidirectional : DnDMode.DnDMode_Disabled;
+                    machine.MemorySize = this.Config.MachineRAMSize;
+                    machine.VRAMSize = this.Config.MachineVRAMSize;
+                    machine.CPUCount = this.Config.MachineCoreCount;
+
+                    if(from.Country != null && from.Country.Timezone != null)
+                        this.SetExtraData(machine, "MM/v3/Timezone", from.Country.Timezone.code);
+
+                    if(from.Resolution != null) {
+                        // For example 1920 by 1080 is stored as "1920,1080".
+                        string resolution = from.Resolution.width.ToString() + "," + from.Resolution.height.ToString();
+                        this.SetExtraData(machine, "GUI/LastGuestSizeHint", resolution);
+                    }
+
+                    if (from.ScaleFactor != null)
+                    {
+                        // Server percent to VirtualBox factor, for example 125 gives "1.25", in the
+                        // invariant culture whatever the locale.
+                        string factor = (from.ScaleFactor.percentage / 100.0f).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                        this.SetExtraData(machine, "GUI/ScaleFactor", factor);
+                    }
+
+                    if (from.Wallpaper != null)
+                    {
+                        this.SetExtraData(machine, "MM/v3/Wallpaper/Path", from.Wallpaper.PathRelative);
+                        this.SetExtraData(machine, "MM/v3/Wallpaper/Filename", from.Wallpaper.file_name);
+                    }
+
+                    // Make UI pretty
+                    this.SetExtraData(machine, "GUI/MenuBar/Enabled", "false");
+                    this.SetExtraData(machine, "GUI/StatusBar/Enabled", "false");
+
+                    // Autoresize is turned on only for VPN users, matching the VPN branch in
+                    // LaunchMachine.
+                    if (User.use_vpns == 1)
+                    {
+                        this.SetExtraData(machine, "GUI/AutoresizeGuest", "true");
+                    }
+                    else
+                    {
+                        this.SetExtraData(machine, "GUI/AutoresizeGuest", "false");
+                    }
+
+
+                    await Task.Run(() =>
+                    {
+                        machine.SaveSettings();
+                    });
                 }
-
-                if (from.Wallpaper != null)
+                finally
                 {
-                    this.SetExtraData(machine, "MM/v3/Wallpaper/Path", from.Wallpaper.PathRelative);
-                    this.SetExtraData(machine, "MM/v3/Wallpaper/Filename", from.Wallpaper.file_name);
+                    // Released even if a setter or SaveSettings throws.
+                    session.UnlockMachine();
                 }
-
-                // Make UI pretty
-                this.SetExtraData(machine, "GUI/MenuBar/Enabled", "false");
-                this.SetExtraData(machine, "GUI/StatusBar/Enabled", "false");
-
-                // Autoresize is turned on only for VPN users, matching the VPN branch in
-                // LaunchMachine.
-                if (User.use_vpns == 1)
-                {
-                    this.SetExtraData(machine, "GUI/AutoresizeGuest", "true");
-                }
-                else
-                {
-                    this.SetExtraData(machine, "GUI/AutoresizeGuest", "false");
-                }
-
-
-                await Task.Run(() =>
-                {
-                    machine.SaveSettings();
-                });
-
-
-                // Not reached if SaveSettings throws, and the lock is then left held.
-                session.UnlockMachine();
             }
         }
 
@@ -1379,7 +1408,7 @@ namespace MachineManager.Manager
             try
             {
                 // A write lock fails if the machine is running or already locked; the catch then
-                // only logs and no shares change.
+                // logs and rethrows, and no shares change.
                 m.VBoxMachine.LockMachine(session, VirtualBox.LockType.LockType_Write);
                 machine = session.Machine;
 
@@ -1410,6 +1439,7 @@ namespace MachineManager.Manager
                     session.UnlockMachine();
 
                 Log.WL("error: {0}", e.Message); 
+                throw;
             }
         }
 
@@ -1455,9 +1485,8 @@ namespace MachineManager.Manager
 #pragma warning restore IDE0017 // Simplify object initialization
                 await Task.Run(() =>
                 {
-                    // Waits only for the current operation of the progress, not the whole
-                    // progress.
-                    progress.WaitForOperationCompletion(progress.Operation, 0);
+                    // Waits for the whole progress; -1 waits with no limit.
+                    progress.WaitForCompletion(-1);
                 });
 
                 Log.WL("Done");
@@ -1624,7 +1653,7 @@ namespace MachineManager.Manager
                 using (ActivityIndicator.GetDisposable("Mounting shared folder"))
                 {
                     // Remove current drive
-                    await MachineManager.Helpers.Execute.RunAsync("net", "* /d", false, true);
+                    await MachineManager.Helpers.Execute.RunAsync("net", "use * /d /y", false, true);
 
                     // Add new mount
                     await MachineManager.Helpers.Execute.RunAsync("net", "use K: " + QuoteArgument(@"\\" + this.Config.shareHost + @"\" + User.samba_share_name) + " " + QuoteArgument(User.samba_password) + " /USER:" + QuoteArgument(User.samba_username) + " /p:no", false, true);

@@ -22,13 +22,15 @@ namespace MachineManager.Models
                 {
                     var pathName = Path.Combine(Paths.BaseDirectory, name);
                     Log.WL("Package directory: '{0}'", pathName);
-                    if (!Directory.Exists(pathName)) Log.WriteLine("Could not find directory '{0}'", pathName);
-                    // Throws if the directory is missing, since the existence check above only
-                    // logs.
+                    if (!Directory.Exists(pathName))
+                    {
+                        Log.WriteLine("Could not find directory '{0}'", pathName);
+                        return _latestVersionPath;
+                    }
                     var dirs = Directory.GetDirectories(pathName);
-                    // Folders are walked from the end of the listing, taking the first one holding
-                    // name + ".exe" as the latest.
-                    foreach (var version in dirs.Reverse())
+                    // Folders are walked from the highest version down, taking the first one
+                    // holding name + ".exe" as the latest.
+                    foreach (var version in Directories.ByVersion(dirs).Reverse())
                     { // loop all versions of package
                         // check if version exists
                         var exePath = Path.Combine(pathName, version, name + ".exe");

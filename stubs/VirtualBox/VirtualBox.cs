@@ -47,7 +47,7 @@ namespace VirtualBox
         uint OperationCount { get; }
         uint Operation { get; }
         string OperationDescription { get; }
-        void WaitForOperationCompletion(uint operation, int timeout);
+        void WaitForCompletion(int timeout);
     }
 
     public interface ISnapshot
@@ -246,7 +246,7 @@ namespace VirtualBox
         public uint OperationCount => 1;
         public uint Operation => 0;
         public string OperationDescription => Description;
-        public void WaitForOperationCompletion(uint operation, int timeout) { }
+        public void WaitForCompletion(int timeout) { }
     }
 
     internal class Snapshot : ISnapshot
