@@ -413,19 +413,19 @@ namespace MachineManager.Manager
             RefreshVpns();
         }
 
-        private Countries _country;
+        private Countries _countryValue;
 
         /// <summary>
-        /// This backing property raises the change for both the public property and the field name,
-        /// so bindings on either name update.
+        /// This backing property raises the change for both the public property and itself, so
+        /// bindings on either name update.
         /// </summary>
-        private Countries _countryComplete
+        private Countries _country
         {
-            get => _country;
+            get => _countryValue;
             set
             {
-                if (Equals(_country, value)) return;
-                _country = value;
+                if (Equals(_countryValue, value)) return;
+                _countryValue = value;
                 OnPropertyChanged(nameof(Country));
                 OnPropertyChanged(nameof(_country));
             }
@@ -433,7 +433,7 @@ namespace MachineManager.Manager
 
         public Countries Country
         {
-            get => _countryComplete;
+            get => _country;
             set
             {
                 // The equality guard prevents repeated notifications when a binding writes back
@@ -443,7 +443,7 @@ namespace MachineManager.Manager
                 // the notification is still raised so the control rereads the current value.
                 if (SetupComplete)
                 {
-                    _countryComplete = value;
+                    _country = value;
                     // The Machine id is updated only together with the selection, so the saved
                     // profile always matches what is shown.
                     if(Machine != null) Machine.country_id = value.id;
@@ -452,15 +452,15 @@ namespace MachineManager.Manager
             }
         }
 
-        private MachineImages _machineImage;
+        private MachineImages _machineImageValue;
 
-        private MachineImages _machineImageComplete
+        private MachineImages _machineImage
         {
-            get => _machineImage;
+            get => _machineImageValue;
             set
             {
-                if (Equals(_machineImage, value)) return;
-                _machineImage = value;
+                if (Equals(_machineImageValue, value)) return;
+                _machineImageValue = value;
                 OnPropertyChanged(nameof(MachineImage));
                 OnPropertyChanged(nameof(_machineImage));
             }
@@ -468,28 +468,28 @@ namespace MachineManager.Manager
 
         public MachineImages MachineImage
         {
-            get => _machineImageComplete;
+            get => _machineImage;
             set
             {
                 if (Equals(MachineImage, value)) return;
                 if (SetupComplete)
                 {
-                    _machineImageComplete = value;
+                    _machineImage = value;
                     if(Machine != null) Machine.machine_image_id = value.id;
                 }
                 OnPropertyChanged();
             }
         }
 
-        private Resolutions _resolution;
+        private Resolutions _resolutionValue;
 
-        private Resolutions _resolutionComplete
+        private Resolutions _resolution
         {
-            get => _resolution;
+            get => _resolutionValue;
             set
             {
-                if (Equals(_resolution, value)) return;
-                _resolution = value;
+                if (Equals(_resolutionValue, value)) return;
+                _resolutionValue = value;
                 OnPropertyChanged(nameof(Resolution));
                 OnPropertyChanged(nameof(_resolution));
             }
@@ -497,28 +497,28 @@ namespace MachineManager.Manager
 
         public Resolutions Resolution
         {
-            get => _resolutionComplete;
+            get => _resolution;
             set
             {
                 if (Equals(Resolution, value)) return;
                 if (SetupComplete)
                 {
-                    _resolutionComplete = value;
+                    _resolution = value;
                     if(Machine != null) Machine.resolution_id = value.id;
                 }
                 OnPropertyChanged();
             }
         }
 
-        private ScaleFactors _scaleFactor;
+        private ScaleFactors _scaleFactorValue;
 
-        private ScaleFactors _scaleFactorComplete
+        private ScaleFactors _scaleFactor
         {
-            get => _scaleFactor;
+            get => _scaleFactorValue;
             set
             {
-                if (Equals(_scaleFactor, value)) return;
-                _scaleFactor = value;
+                if (Equals(_scaleFactorValue, value)) return;
+                _scaleFactorValue = value;
                 OnPropertyChanged(nameof(ScaleFactor));
                 OnPropertyChanged(nameof(_scaleFactor));
             }
@@ -526,28 +526,28 @@ namespace MachineManager.Manager
 
         public ScaleFactors ScaleFactor
         {
-            get => _scaleFactorComplete;
+            get => _scaleFactor;
             set
             {
                 if (Equals(ScaleFactor, value)) return;
                 if (SetupComplete)
                 {
-                    _scaleFactorComplete = value;
+                    _scaleFactor = value;
                     if(Machine != null) Machine.scale_factor_id = value.id;
                 }
                 OnPropertyChanged();
             }
         }
 
-        private Browsers _browser;
+        private Browsers _browserValue;
 
-        private Browsers _browserComplete
+        private Browsers _browser
         {
-            get => _browser;
+            get => _browserValue;
             set
             {
-                if (Equals(_browser, value)) return;
-                _browser = value;
+                if (Equals(_browserValue, value)) return;
+                _browserValue = value;
                 OnPropertyChanged(nameof(Browser));
                 OnPropertyChanged(nameof(_browser));
             }
@@ -555,28 +555,28 @@ namespace MachineManager.Manager
 
         public Browsers Browser
         {
-            get => _browserComplete;
+            get => _browser;
             set
             {
                 if (Equals(Browser, value)) return;
                 if (SetupComplete)
                 {
-                    _browserComplete = value;
+                    _browser = value;
                     if(Machine != null) Machine.browser_id = value.id;
                 }
                 OnPropertyChanged();
             }
         }
 
-        private Wallpapers _wallpaper;
+        private Wallpapers _wallpaperValue;
 
-        private Wallpapers _wallpaperComplete
+        private Wallpapers _wallpaper
         {
-            get => _wallpaper;
+            get => _wallpaperValue;
             set
             {
-                if (Equals(_wallpaper, value)) return;
-                _wallpaper = value;
+                if (Equals(_wallpaperValue, value)) return;
+                _wallpaperValue = value;
                 // Notification goes to Wallpapers, the name of the public property, so bindings to
                 // that property refresh.
                 OnPropertyChanged(nameof(Wallpapers));
@@ -586,28 +586,28 @@ namespace MachineManager.Manager
 
         public Wallpapers Wallpapers
         {
-            get => _wallpaperComplete;
+            get => _wallpaper;
             set
             {
                 if (Equals(Wallpapers, value)) return;
                 if (SetupComplete)
                 {
-                    _wallpaperComplete = value;
+                    _wallpaper = value;
                     if(Machine != null) Machine.wallpaper_id = value.id;
                 }
                 OnPropertyChanged();
             }
         }
 
-        private VpnCategories _vpnCategory;
+        private VpnCategories _vpnCategoryValue;
 
-        private VpnCategories _vpnCategoryComplete
+        private VpnCategories _vpnCategory
         {
-            get => _vpnCategory;
+            get => _vpnCategoryValue;
             set
             {
-                if (Equals(_vpnCategory, value)) return;
-                _vpnCategory = value;
+                if (Equals(_vpnCategoryValue, value)) return;
+                _vpnCategoryValue = value;
                 OnPropertyChanged(nameof(VpnCategory));
                 OnPropertyChanged(nameof(_vpnCategory));
             }
@@ -615,28 +615,28 @@ namespace MachineManager.Manager
 
         public VpnCategories VpnCategory
         {
-            get => _vpnCategoryComplete;
+            get => _vpnCategory;
             set
             {
                 if (Equals(VpnCategory, value)) return;
                 if (SetupComplete)
                 {
-                    _vpnCategoryComplete = value;
+                    _vpnCategory = value;
                     if(Machine != null) Machine.vpn_category_id = value.id;
                 }
                 OnPropertyChanged();
             }
         }
 
-        private Vpns _vpn;
+        private Vpns _vpnValue;
 
-        private Vpns _vpnComplete
+        private Vpns _vpn
         {
-            get => _vpn;
+            get => _vpnValue;
             set
             {
-                if (Equals(_vpn, value)) return;
-                _vpn = value;
+                if (Equals(_vpnValue, value)) return;
+                _vpnValue = value;
                 OnPropertyChanged(nameof(Vpn));
                 OnPropertyChanged(nameof(_vpn));
             }
@@ -644,13 +644,13 @@ namespace MachineManager.Manager
 
         public Vpns Vpn
         {
-            get => _vpnComplete;
+            get => _vpn;
             set
             {
                 if (Equals(Vpn, value)) return;
                 if (SetupComplete)
                 {
-                    _vpnComplete = value;
+                    _vpn = value;
                     // A null Vpn, as when the filtered list is refilled, keeps Machine.vpn_id while
                     // that VPN is of the machine's category; after a category change it clears it.
                     if(Machine != null && value != null) Machine.vpn_id = value.id;

@@ -70,22 +70,22 @@ namespace MachineManager.Manager
         }
 
 
-        private Client _client;
-        private Client _clientWrapped
+        private Client _clientValue;
+        private Client _client
         {
             get
             {
-                return _client;
+                return _clientValue;
             }
 
             set
             {
-                if (object.Equals(_client, value))
+                if (object.Equals(_clientValue, value))
                     return;
 
-                _client = value;
+                _clientValue = value;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(Client)));
-                OnPropertyChanged(new PropertyChangedEventArgs("_client"));
+                OnPropertyChanged(new PropertyChangedEventArgs(nameof(_client)));
             }
         }
 
@@ -94,8 +94,8 @@ namespace MachineManager.Manager
             get
             {
                 // Falls back to the shared Client.MainInstance when no client was given.
-                if (_clientWrapped != null)
-                    return _clientWrapped;
+                if (_client != null)
+                    return _client;
 
                 return Client.MainInstance;
             }
@@ -105,7 +105,7 @@ namespace MachineManager.Manager
                 if (object.Equals(Client, value))
                     return;
 
-                _clientWrapped = value;
+                _client = value;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(Client)));
             }
         }
