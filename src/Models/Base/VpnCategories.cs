@@ -52,7 +52,7 @@ namespace MachineManager.Models.Base
       set {
         // Adding or removing items in the existing list does not notify; replace the list to have
         // bound views refresh.
-        if (object.Equals((object) this._vpns, (object) value)) return;
+        if (object.Equals(this._vpns, value)) return;
         this._vpns = value;
         this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(Vpns)));
       }
@@ -69,8 +69,7 @@ namespace MachineManager.Models.Base
 
     public virtual void OnPropertyChanged(PropertyChangedEventArgs eventArgs)
     {
-      PropertyChangedEventHandler changedEventHandler = this.PropertyChanged;
-      changedEventHandler?.Invoke((object) this, eventArgs);
+      this.PropertyChanged?.Invoke(this, eventArgs);
     }
   }
 }

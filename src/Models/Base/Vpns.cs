@@ -64,7 +64,7 @@ namespace MachineManager.Models.Base
       set {
         // Only a new list instance raises Users; in-place edits to the current list stay silent to
         // bindings.
-        if (object.Equals((object) this._users, (object) value)) return;
+        if (object.Equals(this._users, value)) return;
         this._users = value;
         this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(Users)));
       }
@@ -75,7 +75,7 @@ namespace MachineManager.Models.Base
       get { return this._vpnCategory; }
       set {
         // Uses the category's Equals, which is reference equality unless that type overrides it.
-        if (object.Equals((object) this._vpnCategory, (object) value)) return;
+        if (object.Equals(this._vpnCategory, value)) return;
         this._vpnCategory = value;
         this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(VpnCategory)));
       }
@@ -91,8 +91,7 @@ namespace MachineManager.Models.Base
 
     public virtual void OnPropertyChanged(PropertyChangedEventArgs eventArgs)
     {
-      PropertyChangedEventHandler changedEventHandler = this.PropertyChanged;
-      changedEventHandler?.Invoke((object) this, eventArgs);
+      this.PropertyChanged?.Invoke(this, eventArgs);
     }
   }
 }

@@ -64,7 +64,7 @@ namespace MachineManager.Models.Base
       set {
         // Reference equality for List: mutating the same list in place raises no notification,
         // only assigning a different list instance does.
-        if (object.Equals((object) this._machines, (object) value)) return;
+        if (object.Equals(this._machines, value)) return;
         this._machines = value;
         this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(Machines)));
       }
@@ -74,7 +74,7 @@ namespace MachineManager.Models.Base
     {
       get { return this._wallpaperPack; }
       set {
-        if (object.Equals((object) this._wallpaperPack, (object) value)) return;
+        if (object.Equals(this._wallpaperPack, value)) return;
         this._wallpaperPack = value;
         this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(WallpaperPack)));
       }
@@ -90,10 +90,9 @@ namespace MachineManager.Models.Base
 
     public virtual void OnPropertyChanged(PropertyChangedEventArgs eventArgs)
     {
-      // Copying the delegate first means a handler unsubscribing on another thread between the
+      // The delegate is read once, so a handler unsubscribing on another thread between the
       // check and the call cannot cause a null invocation.
-      PropertyChangedEventHandler changedEventHandler = this.PropertyChanged;
-      changedEventHandler?.Invoke((object) this, eventArgs);
+      this.PropertyChanged?.Invoke(this, eventArgs);
     }
   }
 }
