@@ -24,15 +24,15 @@ namespace MachineManager.Manager
 
       Config = Manager.Config.Config.Load("config.xml");
 
-      int secondsOfWaiting = 1000;
+      int millisecondsOfWaiting = 1000;
       try
       {
         //This will ensure only one instance of the app is running
-        singleGlobalInstance = new SingleGlobalInstance(secondsOfWaiting, "d4a8f461-6de7-4b7f-bd43-6be318bcc15e"); //call this on app startup
+        singleGlobalInstance = new SingleGlobalInstance(millisecondsOfWaiting, "d4a8f461-6de7-4b7f-bd43-6be318bcc15e"); //call this on app startup
       }
       catch (Exception ex)
       {
-        Log.WriteLine("Could not obtain the handle ({0}ms)! ({1})", secondsOfWaiting, ex.Message);
+        Log.WriteLine("Could not obtain the handle ({0}ms)! ({1})", millisecondsOfWaiting, ex.Message);
         Application.Current.Shutdown();
         return;
       }

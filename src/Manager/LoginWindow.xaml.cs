@@ -55,8 +55,7 @@ namespace MachineManager.Manager {
 			ActivityIndicator.ScaleFactor = 0.85; // Workaround because the Image we use cuts off the text at a normal size because it has a transparent border
 
 			// Setting the current year of the copyright 
-			DateTime currentDateTime = Convert.ToDateTime(DateTime.Now.ToString());
-			String currentYear = currentDateTime.Year.ToString();
+			String currentYear = DateTime.Now.Year.ToString();
 			lblCopyright.Content = lblCopyright.Content.ToString().Replace(":CURRENT_YEAR:", currentYear);
 		}
 

@@ -587,21 +587,21 @@ namespace MachineManager.Manager
                     // Attach the file!
                     try
                     {
-                        IMachine IMachine = this.virtualBox.OpenMachine(file);
+                        IMachine imachine = this.virtualBox.OpenMachine(file);
                         await Task.Run(() =>
                         {
                             // The image id tag lets AssignIMachine later match this registered
                             // machine to its MachineImage and to any Machines that use it.
-                            IMachine.SetExtraData("MM/v3/MachineImage/id", id.ToString());
+                            imachine.SetExtraData("MM/v3/MachineImage/id", id.ToString());
                         });
                         await Task.Run(() =>
                         {
-                            IMachine.SaveSettings();
+                            imachine.SaveSettings();
                         });
 
                         await Task.Run(() =>
                         {
-                            this.virtualBox.RegisterMachine(IMachine);
+                            this.virtualBox.RegisterMachine(imachine);
                         });
 
                         break;
@@ -1082,8 +1082,8 @@ namespace MachineManager.Manager
             Log.WL("Launching package '{0}' on '{1}'", packageName, machine.name);
 
             // Launch package installer
-            string chromeLastVersionPath = Path.GetFileName(Directories.ByVersion(Directory.GetDirectories(Path.Combine(Paths.BaseDirectory, packageName))).Last());
-            string packagePath = Path.Combine(machine.ManagerDriveLetter, packageName, chromeLastVersionPath, packageName + ".exe");
+            string packageLastVersionPath = Path.GetFileName(Directories.ByVersion(Directory.GetDirectories(Path.Combine(Paths.BaseDirectory, packageName))).Last());
+            string packagePath = Path.Combine(machine.ManagerDriveLetter, packageName, packageLastVersionPath, packageName + ".exe");
             Log.WL("'{0}' PackagePath: '{1}'", packageName, packagePath);
             // Opens the installer through explorer.exe in the guest rather than running it
             // directly.
