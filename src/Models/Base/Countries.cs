@@ -81,30 +81,30 @@ namespace MachineManager.Models.Base
         /// </summary>
         public MachineManager.Models.Timezones Timezone
         {
-            get => _timezones;
+            get => _timezone;
             set
             {
-                if (Equals(_timezones, value))
+                if (Equals(_timezone, value))
                 {
                     return;
                 }
 
-                _timezones = value;
+                _timezone = value;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(Timezone)));
             }
         }
 
         public MachineManager.Models.Languages Language
         {
-            get => _languages;
+            get => _language;
             set
             {
-                if (Equals(_languages, value))
+                if (Equals(_language, value))
                 {
                     return;
                 }
 
-                _languages = value;
+                _language = value;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(Language)));
             }
         }
@@ -133,8 +133,8 @@ namespace MachineManager.Models.Base
         private int _timezone_id;
         private int _language_id;
 
-        private MachineManager.Models.Timezones _timezones;
-        private MachineManager.Models.Languages _languages;
+        private MachineManager.Models.Timezones _timezone;
+        private MachineManager.Models.Languages _language;
         /// <summary>
         /// Starts as an empty list, so readers can enumerate Machines without a null check until
         /// someone assigns null.

@@ -150,30 +150,30 @@ namespace MachineManager.Models.Base
         /// </summary>
         public MachineManager.Models.Hubs Hub
         {
-            get => _hubs;
+            get => _hub;
             set
             {
-                if (Equals(_hubs, value))
+                if (Equals(_hub, value))
                 {
                     return;
                 }
 
-                _hubs = value;
+                _hub = value;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(Hub)));
             }
         }
 
         public MachineManager.Models.Users User
         {
-            get => _users;
+            get => _user;
             set
             {
-                if (Equals(_users, value))
+                if (Equals(_user, value))
                 {
                     return;
                 }
 
-                _users = value;
+                _user = value;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(User)));
             }
         }
@@ -187,8 +187,8 @@ namespace MachineManager.Models.Base
         private long _incoming_traffic_bytes;
         private long _incoming_traffic_total_bytes;
 
-        private MachineManager.Models.Hubs _hubs;
-        private MachineManager.Models.Users _users;
+        private MachineManager.Models.Hubs _hub;
+        private MachineManager.Models.Users _user;
 
         /// <summary>
         /// A new record has zero counters and DateTime.MinValue for last_updated_date until they

@@ -180,15 +180,15 @@ namespace MachineManager.Models.Base
         /// </summary>
         public MachineManager.Models.Servers Server
         {
-            get => _servers;
+            get => _server;
             set
             {
-                if (Equals(_servers, value))
+                if (Equals(_server, value))
                 {
                     return;
                 }
 
-                _servers = value;
+                _server = value;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(Server)));
             }
         }
@@ -198,15 +198,15 @@ namespace MachineManager.Models.Base
         /// </summary>
         public MachineManager.Models.Users User
         {
-            get => _users;
+            get => _user;
             set
             {
-                if (Equals(_users, value))
+                if (Equals(_user, value))
                 {
                     return;
                 }
 
-                _users = value;
+                _user = value;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(User)));
             }
         }
@@ -225,8 +225,8 @@ namespace MachineManager.Models.Base
         /// Starts empty so HubTraffics can be enumerated without a null check.
         /// </summary>
         private List<MachineManager.Models.HubTraffic> _hubtraffics = new List<MachineManager.Models.HubTraffic>();
-        private MachineManager.Models.Servers _servers;
-        private MachineManager.Models.Users _users;
+        private MachineManager.Models.Servers _server;
+        private MachineManager.Models.Users _user;
 
         public Hubs() { }
 

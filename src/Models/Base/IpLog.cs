@@ -98,15 +98,15 @@ namespace MachineManager.Models.Base
         /// </summary>
         public MachineManager.Models.Users User
         {
-            get => _users;
+            get => _user;
             set
             {
-                if (Equals(_users, value))
+                if (Equals(_user, value))
                 {
                     return;
                 }
 
-                _users = value;
+                _user = value;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(User)));
             }
         }
@@ -117,7 +117,7 @@ namespace MachineManager.Models.Base
         private int _ip_address_long;
         private DateTime _added_at;
 
-        private MachineManager.Models.Users _users;
+        private MachineManager.Models.Users _user;
 
         /// <summary>
         /// Until assigned, added_at is DateTime.MinValue and the ids are zero.
